@@ -1,0 +1,44 @@
+using System;
+using System.Windows;
+using ZenvaZa.Core.Capture;
+using ZenvaZa.Core.Logging;
+
+namespace ZenvaZa.Views;
+
+/// <summary>
+/// Standalone-tool branding. One knob: set <see cref="ProductName"/> to your product before the
+/// first window opens, and every window title refers to that product.
+/// </summary>
+internal static class ToolBranding
+{
+    public static string ProductName { get; set; } = "ZenvaZa";
+
+    /// <summary>
+    /// For example, "Screenshot" gives "ZenvaZa - Screenshot".
+    /// </summary>
+    public static string WindowTitle(string toolName) => ProductName + " - " + toolName;
+}
+
+/// <summary>
+/// Shared styles merged into each tool window's own resources. The dictionary is loaded once
+/// and cached.
+/// </summary>
+internal static class ToolResources
+{
+    private static readonly Uri StylesUri = new("pack://application:,,,/Briladex.DesktopTools;component/Resources/Styles.xaml");
+    private static ResourceDictionary _shared;
+
+    /// <summary>
+    /// Created on first use; every window merges this same instance.
+    /// </summary>
+    public static ResourceDictionary Shared => _shared ??= new ResourceDictionary { Source = StylesUri };
+
+    public static void Apply(FrameworkElement element)
+    {
+        // The Contains check makes repeated calls on one element merge the dictionary only once.
+        if (!element.Resources.MergedDictionaries.Contains(Shared))
+        {
+            element.Resources.MergedDictionaries.Add(Shared);
+        }
+    }
+}
