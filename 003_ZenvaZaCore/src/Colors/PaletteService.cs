@@ -44,7 +44,7 @@ public sealed class PaletteService
         Raise();
     }
 
-    public Palette? Create(string name)
+    public Palette? Create(string? name)
     {
         Palette? created;
         lock (_gate)

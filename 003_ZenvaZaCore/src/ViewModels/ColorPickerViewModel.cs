@@ -71,6 +71,8 @@ public sealed partial class ColorPickerViewModel : ObservableObject, IDisposable
 
     public string SwatchColor => _current is { } c ? ColorFormats.ToHex(c) : "#00000000";
 
+    public bool HasColor => _current is not null;
+
     public bool HasPalettes => PaletteChips.Count > 0;
 
     public string StatusMessage

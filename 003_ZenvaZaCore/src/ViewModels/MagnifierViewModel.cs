@@ -106,6 +106,8 @@ public sealed partial class MagnifierViewModel : ObservableObject
         }
     }
 
+    public bool HasSample => _center is not null;
+
     public string CenterHex => _center is { } c ? ColorFormats.ToHex(c) : "—";
 
     public string CenterRgbText => _center is { } c ? ColorFormats.ToRgbString(c) : "—";
