@@ -108,6 +108,22 @@ public partial class ColorPickerOverlayWindow
         Cover();
     }
 
+    /// <summary>Sets the window exactly over its monitor, in physical pixels.</summary>
+    private void Cover() => MonitorHelper.Cover(this, _monitorBounds);
+
+    /// <summary>
+    /// Covers again once shown, in case showing resized the window, and takes the keyboard so Esc
+    /// works before the pointer moves.
+    /// </summary>
+    private void OnContentRendered(object? sender, EventArgs e)
+    {
+        Cover();
+        if (_monitorBounds.Contains(MonitorHelper.GetCursor()))
+        {
+            Activate();
+        }
+    }
+
     private void OnMouseMove(object sender, MouseEventArgs e)
     {
         // Activates the overlay on hover so arrow keys, Enter and Esc reach it without a click

@@ -127,6 +127,68 @@ public partial class SelectionOverlayWindow : Window
 
     private void OnSourceInitialized(object sender, EventArgs e) => Cover();
 
+    /// <summary>
+    /// Draws the selection as the session asks: its frame and handles, the dim outside it, and the
+    /// label under it on the monitor that holds the selection's centre. Screen pixels become this
+    /// window's DIPs through Bounds and Scale.
+    /// </summary>
+    internal void Render(PixelRect? selection, bool showHandles, bool dim, string? labelText, string? labelButtonText)
+    {
+        double w = ActualWidth, h = ActualHeight;
+        Geometry everything = new RectangleGeometry(new Rect(0, 0, w, h));
+        Label.Visibility = Visibility.Collapsed;
+        if (selection is not { } s)
+        {
+            Frame.Visibility = Visibility.Collapsed;
+            HideHandles();
+            Dim.Data = dim ? everything : null;
+            return;
+        }
+
+        Rect r = new((s.X - _bounds.X) / Scale, (s.Y - _bounds.Y) / Scale, s.Width / Scale, s.Height / Scale);
+        Frame.Visibility = Visibility.Visible;
+        Canvas.SetLeft(Frame, r.X);
+        Canvas.SetTop(Frame, r.Y);
+        Frame.Width = r.Width;
+        Frame.Height = r.Height;
+        Dim.Data = dim ? new CombinedGeometry(GeometryCombineMode.Exclude, everything, new RectangleGeometry(r)) : null;
+        if (showHandles)
+        {
+            PlaceHandles(r, true, w, h);
+        }
+        else
+        {
+            HideHandles();
+        }
+
+        if (labelText is null || !_bounds.Contains(new PixelPoint(s.X + s.Width / 2, s.Y + s.Height / 2)))
+        {
+            return;
+        }
+
+        LabelText.Text = labelText;
+        LabelButton.Content = labelButtonText;
+        LabelButton.Visibility = labelButtonText is null ? Visibility.Collapsed : Visibility.Visible;
+        Label.Visibility = Visibility.Visible;
+        Label.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+        Size size = Label.DesiredSize;
+        // Below the selection, or above it when there is no room, always inside the window.
+        double top = r.Bottom + 8 + size.Height <= h ? r.Bottom + 8 : r.Top - 8 - size.Height;
+        Canvas.SetLeft(Label, Math.Clamp(r.Left, 0, Math.Max(0, w - size.Width)));
+        Canvas.SetTop(Label, Math.Clamp(top, 0, Math.Max(0, h - size.Height)));
+    }
+
+    /// <summary>Sets the window exactly over its monitor, in physical pixels.</summary>
+    private void Cover() => ZenvaZa.Native.MonitorHelper.Cover(this, _bounds);
+
+    /// <summary>Once laid out, the hint goes to the bottom left corner.</summary>
+    private void OnContentRendered(object? sender, EventArgs e)
+    {
+        Hint.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+        Canvas.SetLeft(Hint, 16);
+        Canvas.SetTop(Hint, Math.Max(0, ActualHeight - Hint.DesiredSize.Height - 16));
+    }
+
     private void OnMouseMove(object sender, MouseEventArgs e)
     {
         // Activating on hover lets keys reach the overlay. This is skipped while the mouse is

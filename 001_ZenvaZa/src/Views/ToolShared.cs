@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using ZenvaZa.Core.Capture;
 using ZenvaZa.Core.Logging;
 
@@ -25,7 +26,7 @@ internal static class ToolBranding
 /// </summary>
 internal static class ToolResources
 {
-    private static readonly Uri StylesUri = new("pack://application:,,,/Briladex.DesktopTools;component/Resources/Styles.xaml");
+    private static readonly Uri StylesUri = new("pack://application:,,,/ZenvaZa;component/Resources/Styles.xaml");
     private static ResourceDictionary _shared;
 
     /// <summary>
@@ -39,6 +40,13 @@ internal static class ToolResources
         if (!element.Resources.MergedDictionaries.Contains(Shared))
         {
             element.Resources.MergedDictionaries.Add(Shared);
+        }
+
+        // A window's own XAML may still set its Background afterwards, as the overlays do.
+        if (element is Window window)
+        {
+            window.SetResourceReference(Control.BackgroundProperty, "Brush.Window");
+            window.SetResourceReference(Control.ForegroundProperty, "Brush.Text");
         }
     }
 }
