@@ -22,6 +22,7 @@ internal sealed class ShellController : IShellController
     private readonly MagnifierController _magnifier;
     private readonly RulerController _ruler;
     private readonly OcrController _ocr;
+    private readonly ScreenshotController _screenshot;
     private readonly MainViewModel _mainViewModel;
     private readonly MainWindow _mainWindow;
 
@@ -41,6 +42,7 @@ internal sealed class ShellController : IShellController
         _magnifier = new MagnifierController(capture, settings, clipboard, placement);
         _ruler = new RulerController(clipboard, () => _tray);
         _ocr = new OcrController(capture, clipboard, placement, this, () => _tray);
+        _screenshot = new ScreenshotController(capture, settings, clipboard, placement, this, () => _tray);
         // The shortcuts are suspended while a pick or an OCR selection runs; see ActivateTool.
         _colorPicker.SessionEnded += (_, _) => _hotkeys.ResumeAll();
         _ocr.SessionEnded += (_, _) => _hotkeys.ResumeAll();
@@ -125,6 +127,9 @@ internal sealed class ShellController : IShellController
                 case "magnifier":
                     _magnifier.Toggle();
                     break;
+                case "screenshot":
+                    _screenshot.Start();
+                    break;
                 case "ruler":
                     _ruler.Toggle();
                     break;
@@ -148,6 +153,7 @@ internal sealed class ShellController : IShellController
         _magnifier.Dispose();
         _ruler.Dispose();
         _ocr.Dispose();
+        _screenshot.Dispose();
         _mainViewModel.Dispose();
         _hotkeys.Dispose();
         _tray.Dispose();
