@@ -16,6 +16,9 @@ namespace ZenvaZa.Services;
 internal sealed class ShellController : IShellController
 {
     private readonly ISettingsService _settings;
+    private readonly PaletteService _palettes;
+    private readonly IClipboardService _clipboard;
+    private readonly WindowPlacementService _placement;
     private readonly HotkeyService _hotkeys;
     private readonly TrayService _tray;
     private readonly ColorPickerController _colorPicker;
@@ -25,6 +28,7 @@ internal sealed class ShellController : IShellController
     private readonly ScreenshotController _screenshot;
     private readonly MainViewModel _mainViewModel;
     private readonly MainWindow _mainWindow;
+    private PalettesWindow? _palettesWindow;
 
     /// <summary>
     /// Set while a tool starts: a tool that hides the main window to capture the screen must not
@@ -36,6 +40,9 @@ internal sealed class ShellController : IShellController
         IClipboardService clipboard, IScreenCaptureService capture, HotkeyService hotkeys, WindowPlacementService placement)
     {
         _settings = settings;
+        _palettes = palettes;
+        _clipboard = clipboard;
+        _placement = placement;
         _hotkeys = hotkeys;
         _tray = new TrayService(this);
         _colorPicker = new ColorPickerController(capture, clipboard, history, palettes, placement, () => _tray);
@@ -105,8 +112,22 @@ internal sealed class ShellController : IShellController
     {
     }
 
+    /// <summary>One Palettes window at a time; its view model lives as long as the window.</summary>
     public void OpenPalettes()
     {
+        if (_palettesWindow is null)
+        {
+            var viewModel = new PalettesViewModel(_palettes, _clipboard);
+            _palettesWindow = new PalettesWindow(viewModel, _placement);
+            _palettesWindow.Closed += (_, _) =>
+            {
+                viewModel.Dispose();
+                _palettesWindow = null;
+            };
+            _palettesWindow.Show();
+        }
+
+        _palettesWindow.BringToFront();
     }
 
     /// <summary>Runs a tool by its ToolCatalog id, which is also its shortcut's action id.</summary>
@@ -154,6 +175,7 @@ internal sealed class ShellController : IShellController
         _ruler.Dispose();
         _ocr.Dispose();
         _screenshot.Dispose();
+        _palettesWindow?.Close();
         _mainViewModel.Dispose();
         _hotkeys.Dispose();
         _tray.Dispose();
