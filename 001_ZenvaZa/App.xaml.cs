@@ -31,7 +31,9 @@ public partial class App
 
         var shell = new ShellController(settings, palettes, history, new ClipboardService(), new ScreenCaptureService(),
             new HotkeyService(), new WindowPlacementService());
-        shell.Start();
+        // Windows starts the app with --startup from the Run entry; the user may want it to wait in
+        // the tray then.
+        shell.Start(showMainWindow: !(e.Args.Contains("--startup") && settings.Current.StartHiddenOnLogin));
     }
 
     /// <summary>One failing handler is logged and the tray app goes on.</summary>

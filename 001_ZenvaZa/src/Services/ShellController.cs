@@ -28,7 +28,10 @@ internal sealed class ShellController : IShellController
     private readonly ScreenshotController _screenshot;
     private readonly MainViewModel _mainViewModel;
     private readonly MainWindow _mainWindow;
+    private readonly StartupService _startup = new();
+    private readonly DiagnosticsProvider _diagnostics;
     private PalettesWindow? _palettesWindow;
+    private SettingsWindow? _settingsWindow;
 
     /// <summary>
     /// Set while a tool starts: a tool that hides the main window to capture the screen must not
@@ -44,6 +47,7 @@ internal sealed class ShellController : IShellController
         _clipboard = clipboard;
         _placement = placement;
         _hotkeys = hotkeys;
+        _diagnostics = new DiagnosticsProvider(settings, hotkeys);
         _tray = new TrayService(this);
         _colorPicker = new ColorPickerController(capture, clipboard, history, palettes, placement, () => _tray);
         _magnifier = new MagnifierController(capture, settings, clipboard, placement);
@@ -63,10 +67,14 @@ internal sealed class ShellController : IShellController
 
     public bool IsMainWindowVisible => _mainWindow.IsVisible;
 
-    public void Start()
+    /// <summary>Registers the shortcuts and, unless the app starts hidden in the tray, shows the main window.</summary>
+    public void Start(bool showMainWindow)
     {
         ApplySettings();
-        ShowMainWindow();
+        if (showMainWindow)
+        {
+            ShowMainWindow();
+        }
     }
 
     public void ShowMainWindow()
@@ -108,8 +116,22 @@ internal sealed class ShellController : IShellController
         }
     }
 
+    /// <summary>One Settings window at a time; its view model lives as long as the window.</summary>
     public void OpenSettings()
     {
+        if (_settingsWindow is null)
+        {
+            var viewModel = new SettingsViewModel(_settings, _hotkeys, _startup, _diagnostics, _clipboard);
+            _settingsWindow = new SettingsWindow(viewModel, _placement);
+            _settingsWindow.Closed += (_, _) =>
+            {
+                viewModel.Dispose();
+                _settingsWindow = null;
+            };
+            _settingsWindow.Show();
+        }
+
+        _settingsWindow.BringToFront();
     }
 
     /// <summary>One Palettes window at a time; its view model lives as long as the window.</summary>
@@ -176,6 +198,7 @@ internal sealed class ShellController : IShellController
         _ocr.Dispose();
         _screenshot.Dispose();
         _palettesWindow?.Close();
+        _settingsWindow?.Close();
         _mainViewModel.Dispose();
         _hotkeys.Dispose();
         _tray.Dispose();
