@@ -59,18 +59,5 @@ public partial class MainWindow
         _shell.HideMainWindow();
     }
 
-    private void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e)
-    {
-        if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
-        {
-            try
-            {
-                DragMove();
-            }
-            catch (InvalidOperationException)
-            {
-                // A native move/size loop was already active.
-            }
-        }
-    }
+    private void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e) => ToolWindows.DragByTitleBar(this, e);
 }

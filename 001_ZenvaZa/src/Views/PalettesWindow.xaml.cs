@@ -43,44 +43,13 @@ public partial class PalettesWindow
         };
     }
 
-    internal void BringToFront()
-    {
-        if (WindowState == WindowState.Minimized)
-        {
-            WindowState = WindowState.Normal;
-        }
-
-        bool wasTopmost = Topmost;
-        SetCurrentValue(TopmostProperty, true);
-        Activate();
-        SetCurrentValue(TopmostProperty, wasTopmost);
-    }
+    internal void BringToFront() => ToolWindows.BringToFront(this);
 
     private void OnSourceInitialized(object? sender, EventArgs e) => _placement.CenterOnCursorMonitor(this, new Size(Width, Height));
 
-    private void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e)
-    {
-        if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
-        {
-            try
-            {
-                DragMove();
-            }
-            catch (InvalidOperationException)
-            {
-                // A native move/size loop was already active.
-            }
-        }
-    }
+    private void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e) => ToolWindows.DragByTitleBar(this, e);
 
     private void OnCloseClick(object sender, RoutedEventArgs e) => Close();
 
-    private void OnPreviewKeyDown(object sender, KeyEventArgs e)
-    {
-        if (e.Key == Key.Escape)
-        {
-            e.Handled = true;
-            Close();
-        }
-    }
+    private void OnPreviewKeyDown(object sender, KeyEventArgs e) => ToolWindows.CloseOnEscape(this, e);
 }

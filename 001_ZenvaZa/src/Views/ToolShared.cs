@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using ZenvaZa.Core.Capture;
 using ZenvaZa.Core.Logging;
 
@@ -47,6 +48,52 @@ internal static class ToolResources
         {
             window.SetResourceReference(Control.BackgroundProperty, "Brush.Window");
             window.SetResourceReference(Control.ForegroundProperty, "Brush.Text");
+        }
+    }
+}
+
+/// <summary>
+/// What the borderless tool windows added beside the main window share: dragging by the title bar
+/// and coming to the front when opened again.
+/// </summary>
+internal static class ToolWindows
+{
+    public static void DragByTitleBar(Window window, MouseButtonEventArgs e)
+    {
+        if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+        {
+            try
+            {
+                window.DragMove();
+            }
+            catch (InvalidOperationException)
+            {
+                // A native move/size loop was already active.
+            }
+        }
+    }
+
+    /// <summary>Topmost is raised only for the moment of activation, then given back.</summary>
+    public static void BringToFront(Window window)
+    {
+        if (window.WindowState == WindowState.Minimized)
+        {
+            window.WindowState = WindowState.Normal;
+        }
+
+        bool wasTopmost = window.Topmost;
+        window.SetCurrentValue(Window.TopmostProperty, true);
+        window.Activate();
+        window.SetCurrentValue(Window.TopmostProperty, wasTopmost);
+    }
+
+    /// <summary>Esc closes a tool window.</summary>
+    public static void CloseOnEscape(Window window, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape)
+        {
+            e.Handled = true;
+            window.Close();
         }
     }
 }
