@@ -109,12 +109,17 @@ public sealed class SettingsViewModel : ObservableObject, IDisposable
         _startup.StateChanged -= OnStartupStateChanged;
     }
 
-    private void Save(Action<AppSettings> change)
+    private void Save(Action<AppSettings> change) => ReportSave(_settings.Update(change));
+
+    /// <returns>Whether the settings were saved; a failure is shown in the status line.</returns>
+    private bool ReportSave(bool saved)
     {
-        if (!_settings.Update(change))
+        if (!saved)
         {
             SetStatus("Could not save the settings: " + _settings.LastSaveError, isError: true);
         }
+
+        return saved;
     }
 
     private void ChooseScreenshotFolder()
@@ -127,13 +132,9 @@ public sealed class SettingsViewModel : ObservableObject, IDisposable
 
     private void Reset()
     {
-        if (_settings.Reset())
+        if (ReportSave(_settings.Reset()))
         {
             SetStatus("Settings are back to their defaults.", isError: false);
-        }
-        else
-        {
-            SetStatus("Could not save the settings: " + _settings.LastSaveError, isError: true);
         }
     }
 
