@@ -267,7 +267,9 @@ internal sealed class OcrController : IDisposable
         }
         _selectedPng = null;
         _keepMainVisibilityOnNextStart = true;
-        Start();
+        // Through the shell, as the tile and the shortcut do, so the shortcuts rest during this
+        // selection too.
+        _shell.ActivateTool("ocr");
     }
 
     private void OnResultWindowClosed(object? sender, EventArgs e)
@@ -312,10 +314,11 @@ internal sealed class OcrController : IDisposable
 
     private static byte[] EncodePng(ScreenSnapshot snapshot)
     {
-        // Assumes tightly packed BGRA rows; the stride is width × 4, checked so an overflow throws
+        // Assumes tightly packed 32-bit BGR rows whose fourth byte GDI leaves at 0: read as alpha,
+        // Tesseract would see a blank page. The stride is width × 4, checked so an overflow throws
         // instead of wrapping.
         var source = BitmapSource.Create(snapshot.Bounds.Width, snapshot.Bounds.Height, 96, 96,
-            PixelFormats.Bgra32, null, snapshot.Pixels.ToArray(), checked(snapshot.Bounds.Width * 4));
+            PixelFormats.Bgr32, null, snapshot.Pixels.ToArray(), checked(snapshot.Bounds.Width * 4));
         // Frozen so the bitmap is immutable before it is encoded.
         source.Freeze();
         var encoder = new PngBitmapEncoder();
