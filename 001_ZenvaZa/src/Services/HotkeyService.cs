@@ -72,6 +72,13 @@ internal sealed class HotkeyService : IHotkeyService, IDisposable
             return HotkeyRegistrationResult.Invalid(actionId, gesture);
         }
 
+        // While suspended, the binding is only recorded; ResumeAll registers it with Windows.
+        if (_suspended)
+        {
+            _bindings[actionId] = new Binding { Gesture = gesture };
+            return HotkeyRegistrationResult.Success(actionId, gesture);
+        }
+
         // existing is null when the action was never bound. It is inactive while bindings are
         // suspended.
         _bindings.TryGetValue(actionId, out var existing);

@@ -60,6 +60,8 @@ internal sealed class ShellController : IShellController
 
         _mainViewModel = new MainViewModel(settings, this, hotkeys, history, clipboard);
         _mainWindow = new MainWindow(_mainViewModel, settings, placement, this);
+        // Tool windows take it as their owner; see ToolWindows.OwnByMainWindow.
+        Application.Current.MainWindow = _mainWindow;
 
         _settings.SettingsChanged += (_, _) => ApplySettings();
         _hotkeys.HotkeyPressed += OnHotkeyPressed;
@@ -202,6 +204,7 @@ internal sealed class ShellController : IShellController
         _mainViewModel.Dispose();
         _hotkeys.Dispose();
         _tray.Dispose();
+        _mainWindow.Exiting = true;
         Application.Current.Shutdown();
     }
 

@@ -26,6 +26,7 @@ public partial class ColorPickerWindow
 
     internal void BringToFront()
     {
+        ToolWindows.OwnByMainWindow(this);
         // Topmost is raised briefly so activation brings the window to the front.
         if (WindowState == WindowState.Minimized)
         {

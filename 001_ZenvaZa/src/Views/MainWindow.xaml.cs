@@ -28,9 +28,20 @@ public partial class MainWindow
         DataContext = viewModel;
     }
 
-    /// <summary>Stores where the window is, so the next start opens it there.</summary>
+    /// <summary>Set by the shell's Exit, so the closing that follows is not turned into a hide.</summary>
+    internal bool Exiting { get; set; }
+
+    /// <summary>
+    /// Stores where the window is, so the next start opens it there. A window never shown has no
+    /// position yet (Left and Top are NaN) and stores none.
+    /// </summary>
     internal void SavePosition()
     {
+        if (double.IsNaN(Left) || double.IsNaN(Top))
+        {
+            return;
+        }
+
         int x = (int)Left, y = (int)Top;
         if (_settings.Current.WindowX != x || _settings.Current.WindowY != y)
         {
@@ -55,6 +66,11 @@ public partial class MainWindow
     private void OnClosing(object? sender, CancelEventArgs e)
     {
         // Alt+F4 hides to the tray like the Hide button; Exit shuts the app down instead.
+        if (Exiting)
+        {
+            return;
+        }
+
         e.Cancel = true;
         _shell.HideMainWindow();
     }

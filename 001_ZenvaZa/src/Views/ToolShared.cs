@@ -76,6 +76,7 @@ internal static class ToolWindows
     /// <summary>Topmost is raised only for the moment of activation, then given back.</summary>
     public static void BringToFront(Window window)
     {
+        OwnByMainWindow(window);
         if (window.WindowState == WindowState.Minimized)
         {
             window.WindowState = WindowState.Normal;
@@ -85,6 +86,18 @@ internal static class ToolWindows
         window.SetCurrentValue(Window.TopmostProperty, true);
         window.Activate();
         window.SetCurrentValue(Window.TopmostProperty, wasTopmost);
+    }
+
+    /// <summary>
+    /// While the main window is shown, a tool window is owned by it: Windows keeps an owned window
+    /// above its owner, so the main window, topmost while pinned, cannot cover it.
+    /// </summary>
+    public static void OwnByMainWindow(Window window)
+    {
+        if (Application.Current.MainWindow is { IsVisible: true } main)
+        {
+            window.Owner = main;
+        }
     }
 
     /// <summary>Esc closes a tool window.</summary>
