@@ -35,13 +35,19 @@ setup() {
 }
 
 # Runs the launcher, waits for a box whose title matches and presses Enter in it; prints the exit
-# code. The pattern skips the title's dash, which xdotool's pattern matching does not take.
+# code. The pattern skips the title's dash, which xdotool's pattern matching does not take. A box
+# can be found before it is mapped, when X refuses it the focus, so the press is tried again until
+# the launcher has ended.
 run_with_box() {
     timeout 60 mono "$work/case/ZenvaZa.exe" &
     local pid=$!
     local box
-    box=$(timeout 30 xdotool search --sync --name "$1" | head -n 1)
-    [ -n "$box" ] && xdotool windowfocus --sync "$box" key --clearmodifiers Return
+    for _ in $(seq 150); do
+        kill -0 "$pid" 2>/dev/null || break
+        box=$(xdotool search --onlyvisible --name "$1" 2>/dev/null | head -n 1)
+        [ -n "$box" ] && timeout 5 xdotool windowfocus --sync "$box" key --clearmodifiers Return 2>/dev/null
+        sleep 0.2
+    done
     wait "$pid"
     echo $?
 }
