@@ -60,10 +60,11 @@ internal sealed class OcrController : IDisposable
         if (_disposed || IsActive)
             return;
 
-        // When "select another area" restarts the flow, the main window is already hidden, so
-        // reading its visibility now would record false and it would never come back.
+        // When "select another area" restarts the flow, or an earlier result window is still
+        // open, the main window is already hidden, so reading its visibility now would record
+        // false and it would never come back; a pending true is kept.
         if (!_keepMainVisibilityOnNextStart)
-            _mainWasVisible = _shell.IsMainWindowVisible;
+            _mainWasVisible |= _shell.IsMainWindowVisible;
         _keepMainVisibilityOnNextStart = false;
         _shell.HideMainWindow();
 

@@ -59,6 +59,7 @@ internal sealed class RulerController : IDisposable
     public void Close()
     {
         _flashTimer.Stop();
+        _flashCopied = false;
         _session?.Dispose();
         _session = null;
         _selection = null;
