@@ -69,8 +69,9 @@ public sealed class PaletteService
         lock (_gate)
         {
             if (_palettes.Count >= MaxPalettes) return null;
-            // The caller's object is stored as is, with a fresh id, so any reference the caller
-            // keeps still points at the live palette.
+            // A copy is stored, with a fresh id, so a reference the caller keeps never changes
+            // stored state without going through this service.
+            imported = Copy(imported);
             imported.Id = Guid.NewGuid().ToString("N");
             imported.Name = UniqueName(PaletteExporter.Sanitize(imported.Name), null);
             _palettes.Add(imported);

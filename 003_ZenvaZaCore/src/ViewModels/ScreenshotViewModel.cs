@@ -154,6 +154,8 @@ public sealed class ScreenshotViewModel : ObservableObject
 
         OnPropertyChanged(nameof(HasCapture));
         OnPropertyChanged(nameof(Bgra));
+        OnPropertyChanged(nameof(PixelWidth));
+        OnPropertyChanged(nameof(PixelHeight));
         OnPropertyChanged(nameof(InfoText));
         RaiseStates();
     }
