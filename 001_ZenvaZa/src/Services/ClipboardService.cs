@@ -37,9 +37,9 @@ internal sealed class ClipboardService : IClipboardService
             image = BitmapSource.Create(width, height, 96, 96, PixelFormats.Bgr32, null, bgra, width * 4);
             image.Freeze();
         }
-        catch (Exception error1) when (error1 is ArgumentException or OutOfMemoryException or InvalidOperationException)
+        catch (Exception exception) when (exception is ArgumentException or OutOfMemoryException or InvalidOperationException)
         {
-            FileLog.Warn("Could not build the clipboard image.", error1);
+            FileLog.Warn("Could not build the clipboard image.", exception);
             error = "The screenshot is too large to place on the clipboard. Save it as a file instead.";
             return false;
         }
