@@ -11,7 +11,7 @@ namespace ZenvaZa.Core.Colors;
 public static class PaletteExporter
 {
     public const int MaxNameLength = 40;
-    private const int MaxColors = 256;
+    public const int MaxColors = 256;
 
     /// <summary>
     /// Trimmed, without control characters and at most 40 characters, which is what

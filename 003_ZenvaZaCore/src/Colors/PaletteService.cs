@@ -124,7 +124,7 @@ public sealed class PaletteService
             // The duplicate check comes before the limit check, so re-adding an existing colour to
             // a full palette reports AlreadyPresent.
             if (palette.Colors.Any(c => string.Equals(c.Hex, hex, StringComparison.OrdinalIgnoreCase))) return AddColorResult.AlreadyPresent;
-            if (palette.Colors.Count >= 256) return AddColorResult.LimitReached;
+            if (palette.Colors.Count >= PaletteExporter.MaxColors) return AddColorResult.LimitReached;
             var now = _utcNow();
             palette.Colors.Add(SavedColor.From(color, now));
             palette.ModifiedUtc = now;
@@ -154,7 +154,7 @@ public sealed class PaletteService
     private string UniqueName(string wanted, string? ignoreId)
     {
         var baseName = wanted.Length == 0 ? "Palette" : wanted;
-        for (var n = wanted.Length == 0 ? 1 : 1; n < 10000; n++)
+        for (var n = 1; n < 10000; n++)
         {
             var candidate = n == 1 && wanted.Length > 0 ? baseName : $"{Truncate(baseName, n)} {n}";
             if (!_palettes.Any(p => p.Id != ignoreId && string.Equals(p.Name, candidate, StringComparison.OrdinalIgnoreCase))) return candidate;
@@ -166,7 +166,7 @@ public sealed class PaletteService
     /// Shortens the base so that base, a space and the number fit in 40 characters; with n = 12, a
     /// 45-character base is cut to 37 characters.
     /// </summary>
-    internal static string Truncate(string s, int n) => s.Length + 1 + n.ToString().Length <= 40 ? s : s.Substring(0, 39 - n.ToString().Length).TrimEnd();
+    internal static string Truncate(string s, int n) => s.Length + 1 + n.ToString().Length <= PaletteExporter.MaxNameLength ? s : s.Substring(0, PaletteExporter.MaxNameLength - 1 - n.ToString().Length).TrimEnd();
 
     private List<Palette> Normalize(List<Palette> loaded)
     {
@@ -179,7 +179,7 @@ public sealed class PaletteService
             var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             // Drops unparsable and repeated colours, with hex compared case-insensitively, and
             // then keeps at most 256.
-            palette.Colors = (palette.Colors ?? new()).Where(c => c is not null && c.Normalize() && seen.Add(c.Hex)).Take(256).ToList();
+            palette.Colors = (palette.Colors ?? new()).Where(c => c is not null && c.Normalize() && seen.Add(c.Hex)).Take(PaletteExporter.MaxColors).ToList();
             palette.Name = PaletteExporter.Sanitize(palette.Name);
             if (palette.CreatedUtc == default) palette.CreatedUtc = _utcNow();
             if (palette.ModifiedUtc == default) palette.ModifiedUtc = palette.CreatedUtc;
