@@ -123,7 +123,7 @@ public sealed partial class MagnifierViewModel : ObservableObject
         private set => SetProperty(ref _isPaused, value);
     }
 
-    public string PauseText => $"Paused while the pointer is over or next to this window - move it away to continue.";
+    public string PauseText => "Paused while the pointer is over or next to this window - move it away to continue.";
 
     public string StatusMessage
     {

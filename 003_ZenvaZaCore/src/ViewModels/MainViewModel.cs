@@ -98,7 +98,7 @@ public sealed class MainViewModel : ObservableObject, IDisposable
         get
         {
             // Only the window toggle is flagged here.
-            return _hotkeys.Status.TryGetValue("toggle-main-window", out var result) && !result.IsSuccess
+            return _hotkeys.Status.TryGetValue(HotkeyActions.ToggleMainWindow, out var result) && !result.IsSuccess
                 ? result.Message
                 : null;
         }
