@@ -10,17 +10,17 @@ using ZenvaZa.Core.Layout;
 namespace ZenvaZa.Views;
 
 /// <summary>A text button offered in the selection hint and the toolbar's action list.</summary>
-/// <param name="Id">Stable id the orchestrator matches on.</param>
+/// <param name="Id">Stable id the tool controller matches on.</param>
 /// <param name="Text">Button text.</param>
 /// <param name="Enabled">False shows the button disabled and greyed out.</param>
 /// <param name="ToolTip">Explains what the button does, including when it is disabled.</param>
 internal sealed record OverlayAction(string Id, string Text, bool Enabled, string ToolTip);
 
 /// <summary>
-/// Borderless topmost window covering one monitor for the OSD phases: region selection and its
+/// Borderless topmost window covering one monitor for region selection and its
 /// editing toolbar. It draws the dim overlay, the rectangle, the size label, the eight handles
 /// and the toolbar, and exposes what it sees as events. Every decision (what a drag does,
-/// whether Enter confirms) belongs to the orchestrator.
+/// whether Enter confirms) belongs to the tool controller.
 /// </summary>
 public partial class SelectionOverlayWindow : Window
 {
